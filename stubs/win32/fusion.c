@@ -77,9 +77,10 @@ static char *utf8(const uint16_t *s) {
 	return out;
 }
 
-/* Runs gacutil with the command and its argument, plus -root when FUSION_GAC_ROOT is set. */
-static HRESULT gacutil(const char *command, const uint16_t *argument) {
-	char *arg, *root = getenv("FUSION_GAC_ROOT");
+/* Runs gacutil with the command and its argument, plus -root when FUSION_GAC_ROOT is set. The
+ * backslashes of a Windows path argument become slashes. */
+static HRESULT gacutil(const char *command, const uint16_t *argument, int isPath) {
+	char *arg, *c, *root = getenv("FUSION_GAC_ROOT");
 	char *argv[] = { "gacutil", (char *)command, NULL, "-root", root, NULL };
 	pid_t pid;
 	int status = -1;
@@ -88,6 +89,11 @@ static HRESULT gacutil(const char *command, const uint16_t *argument) {
 		return E_POINTER;
 	}
 	argv[2] = arg = utf8(argument);
+	for (c = arg; isPath && *c; c++) {
+		if (*c == '\\') {
+			*c = '/';
+		}
+	}
 	if (root == NULL || *root == '\0') {
 		argv[3] = NULL;
 	}
@@ -122,7 +128,7 @@ static uint32_t Release(AssemblyCache *self) {
 }
 
 static HRESULT UninstallAssembly(AssemblyCache *self, uint32_t flags, const uint16_t *assemblyName, void *reserved, uint32_t *disposition) {
-	HRESULT hr = gacutil("-u", assemblyName);
+	HRESULT hr = gacutil("-u", assemblyName, 0);
 	(void)self; (void)flags; (void)reserved;
 	if (disposition != NULL) {
 		*disposition = hr == S_OK ? IASSEMBLYCACHE_UNINSTALL_DISPOSITION_UNINSTALLED : 0;
@@ -149,7 +155,7 @@ static HRESULT CreateAssemblyScavenger(AssemblyCache *self, void **scavenger) {
 
 static HRESULT InstallAssembly(AssemblyCache *self, uint32_t flags, const uint16_t *manifestFilePath, void *reserved) {
 	(void)self; (void)flags; (void)reserved;
-	return gacutil("-i", manifestFilePath);
+	return gacutil("-i", manifestFilePath, 1);
 }
 
 static const AssemblyCacheVtbl vtbl = {
