@@ -123,10 +123,10 @@ namespace DexToNETRuntimeInstaller {
 		/// Lists the folder checked, or checks it when it is already listed. A folder that is not
 		/// a supported runtime is refused with a message and gives false.
 		/// </summary>
-		internal bool AddPath(string path) {
-			path = Program.EnsureTrailingBackslash(Program.RemoveDoubleQuotes(path));
+		internal bool AddPath(string folder) {
+			string path = Program.EnsureTrailingBackslash(Program.RemoveDoubleQuotes(folder));
 			if (!Program.IsValidRuntimePath(path)) {
-				MessageBox.Show("\"" + path + "\" is not a supported runtime folder. It must hold " + Program.RuntimeEXEName + " of version "
+				MessageBox.Show("\"" + folder + "\" is not a supported runtime folder. It must hold " + Program.RuntimeEXEName + " of version "
 								+ String.Join(", ", Array.ConvertAll(Program.RuntimeVersions, new Converter<decimal, string>(Convert.ToString)))
 								+ " and " + Program.RuntimeSETName + ".",
 								Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -148,7 +148,7 @@ namespace DexToNETRuntimeInstaller {
 
 		private void addButton_Click(object sender, System.EventArgs e) {
 			using (FolderBrowserDialog dialog = new FolderBrowserDialog()) {
-				dialog.Description = Program.RuntimeDescription;
+				dialog.Description = "Select a " + Program.RuntimeDescription + " folder.";
 				if (dialog.ShowDialog(this) == DialogResult.OK) {
 					AddPath(dialog.SelectedPath);
 				}
