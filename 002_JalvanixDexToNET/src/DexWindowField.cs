@@ -465,7 +465,7 @@ namespace Jalvanix.DexToNET {
         public new DexModifiableChildField this[int childIndex] {
             get {
                 // The cast depends on children being created through CreateChildField below.
-                return (DexModifiableChildField)base[childIndex];
+                return (DexModifiableChildField)((IDexField)this)[childIndex];
             }
         }
         /// <summary>
@@ -473,7 +473,7 @@ namespace Jalvanix.DexToNET {
         /// </summary>
         public new DexModifiableChildField this[string componentName] {
             get {
-                return (DexModifiableChildField)base[componentName];
+                return (DexModifiableChildField)((IDexField)this)[componentName];
             }
         }
 
