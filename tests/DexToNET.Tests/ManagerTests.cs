@@ -174,6 +174,36 @@ namespace DexToNET.Tests
             });
         }
 
+        /// <summary>
+        /// The slot DexApplication finds the instance in, or -1.
+        /// </summary>
+        private static int SlotOf(Guid instanceId)
+        {
+            for (int slot = 0; slot < 100; slot++)
+            {
+                IDexToNETInstance found = DexApplication.GetDexToNETInstance(slot);
+                if (found != null && found.GetInstanceId() == instanceId)
+                    return slot;
+            }
+            return -1;
+        }
+
+        [Fact]
+        public void InstanceIsFoundBySlotUntilTheManagerIsDisposed()
+        {
+            Guid instanceId = Guid.Empty;
+            WithManager(new RecordingDexterity(), delegate(DexToNETManager manager, IDexToNETInstance instance)
+            {
+                instanceId = instance.GetInstanceId();
+                int slot = SlotOf(instanceId);
+                Assert.InRange(slot, 0, 99);
+                Assert.Same(instance, DexApplication.GetDexToNETInstance(slot));
+                Assert.Same(instance, manager.GetInstanceProvider().GetInstance(instanceId.ToString()));
+                Assert.Null(manager.GetInstanceProvider().GetInstance(Guid.NewGuid().ToString()));
+            });
+            Assert.Equal(-1, SlotOf(instanceId));
+        }
+
         private const string AddInSource = @"
 using System;
 using Jalvanix.DexToNET;
