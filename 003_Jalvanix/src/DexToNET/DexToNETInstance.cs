@@ -48,6 +48,7 @@ namespace Jalvanix.DexToNET
             _processId = Process.GetCurrentProcess().Id;
             _primaryThreadId = Win32API.GetCurrentThreadId().ToInt32();
             _invokeControl = new Control();
+            // Reading Handle creates the control's window now, on this (the primary) thread.
             IntPtr handle = _invokeControl.Handle;
         }
 
