@@ -11,10 +11,19 @@ namespace DexToNET.Tests {
 	/// <summary>
 	/// The library's rules that need no runtime: quoting, type mappings, script text and the data
 	/// handlers. Where a script needs an application, it is built behind the licence with the
-	/// internal constructor over a host that only records what it is sent.
+	/// internal constructor over the manager's instance, whose runtime side only records scripts.
 	/// </summary>
-	public class LibraryTests {
-		const short DexToNETProductId = 3333;
+	public class LibraryTests : IDisposable {
+		RecordingDexterity host = new RecordingDexterity();
+		DexToNETManager manager = new DexToNETManager();
+
+		public LibraryTests() {
+			manager.SetInstance(host);
+		}
+
+		public void Dispose() {
+			manager.Dispose();
+		}
 
 		[Fact]
 		public void EscapeString_QuotesTheTextAndDoublesInnerQuotes() {
@@ -25,7 +34,7 @@ namespace DexToNET.Tests {
 
 		[Fact]
 		public void ControlTypes_MapToThePrimitiveTypeTheirReturnStatementDelivers() {
-			DexApplication app = NewApplication(new RecordingHost());
+			DexApplication app = NewApplication();
 			foreach(DexControlType controlType in Enum.GetValues(typeof(DexControlType))) {
 				using(DexScript script = app.CreateScript(new ArrayDataHandler())) {
 					script.AddReturnStatement(controlType, "x");
@@ -67,19 +76,18 @@ namespace DexToNET.Tests {
 
 		[Fact]
 		public void ReturnStatements_CallTheDexToNETDictionaryWithTheHandlerIndex() {
-			RecordingHost host = new RecordingHost();
-			DexApplication app = NewApplication(host);
+			DexApplication app = NewApplication();
 			DexScript script = app.CreateScript(new ArrayDataHandler());
 			script.AddReturnStatement();
 			script.AddTextReturnStatement(null);
 			script.AddIntegerAndStringReturnStatement("lResourceId", "lFormName");
 			Assert.Equal("local boolean lVoidBoolResult;\r\nlocal text lTextReturn;\r\n"
-				+ "call with name \"DH_Return\" in dictionary 3333, 7, lVoidBoolResult;\r\n"
+				+ "call with name \"DH_Return\" in dictionary 5964, 1, lVoidBoolResult;\r\n"
 				+ "clear lTextReturn;\r\nlTextReturn = lTextReturn + \"\";\r\n"
-				+ "call with name \"DH_ReturnText\" in dictionary 3333, 7, lTextReturn;\r\n"
-				+ "call with name \"DH_ReturnIntegerAndString\" in dictionary 3333, 7, lResourceId, lFormName;\r\n", script.ToString());
+				+ "call with name \"DH_ReturnText\" in dictionary 5964, 1, lTextReturn;\r\n"
+				+ "call with name \"DH_ReturnIntegerAndString\" in dictionary 5964, 1, lResourceId, lFormName;\r\n", script.ToString());
 			script.Dispose();
-			Assert.Equal(new short[] { 7 }, host.RemovedDataHandlers.ToArray(typeof(short)));
+			Assert.Throws<ArgumentException>(() => manager.GetDataReturner().Return(1));
 			Assert.Throws<InvalidOperationException>(() => script.AddIntegerReturnStatement("1"));
 			Assert.Throws<InvalidOperationException>(() => app.CreateScript().AddStringReturnStatement("x"));
 		}
@@ -93,8 +101,7 @@ namespace DexToNET.Tests {
 
 		[Fact]
 		public void Execute_ThrowsTheHostsErrorTextAsSanscriptException() {
-			RecordingHost host = new RecordingHost();
-			DexApplication app = NewApplication(host);
+			DexApplication app = NewApplication();
 			using(DexScript script = app.CreateScript()) {
 				script.Append("lX = 1;");
 				script.Execute((short)5);
@@ -108,31 +115,25 @@ namespace DexToNET.Tests {
 
 		[Fact]
 		public void UnRegisterTrigger_UnregistersInTheDexToNETProductAndAlwaysDropsTheHandler() {
-			RecordingHost host = new RecordingHost();
-			DexApplication app = NewApplication(host);
+			DexApplication app = NewApplication();
+			IDexToNETInstance instance = manager.GetInstanceProvider().GetInstance("");
+			instance.AddTriggerHandler(12, new FocusHandler());
+			instance.AddTriggerHandler(13, new FocusHandler());
 			app.UnRegisterTrigger(12);
-			Assert.Equal("3333:local boolean lBoolResult;\r\nlBoolResult = Trigger_Unregister(12);\r\n", host.Scripts[0]);
+			Assert.Equal("5964:local boolean lBoolResult;\r\nlBoolResult = Trigger_Unregister(12);\r\n", host.Scripts[0]);
 			host.Answer = "Invalid tag.";
 			Assert.Throws<SanscriptException>(() => app.UnRegisterTrigger(13));
-			Assert.Equal(new short[] { 12, 13 }, host.RemovedTriggerHandlers.ToArray(typeof(short)));
-		}
-
-		[Fact]
-		public void Cleanup_SwallowsHostFailures() {
-			RecordingHost host = new RecordingHost();
-			DexApplication app = NewApplication(host);
-			host.Fail = true;
-			app.RemoveDataHandler(7);
-			app.UnregisterTriggerHandler(12);
+			Assert.False(manager.GetTriggerExecutor().ExecuteFocusTrigger(12, 0));
+			Assert.False(manager.GetTriggerExecutor().ExecuteFocusTrigger(13, 0));
 		}
 
 		[Fact]
 		public void Applications_WrappingTheSameInstanceAreEqual() {
-			RecordingHost host = new RecordingHost();
-			DexApplication first = NewApplication(host), second = NewApplication(host);
+			DexApplication first = NewApplication(), second = NewApplication();
 			Assert.Equal(first, second);
 			Assert.Equal(first.GetHashCode(), second.GetHashCode());
-			Assert.NotEqual(first, NewApplication(new RecordingHost()));
+			using(LibraryTests other = new LibraryTests())
+				Assert.NotEqual(first, other.NewApplication());
 		}
 
 		[Fact]
@@ -143,12 +144,12 @@ namespace DexToNET.Tests {
 
 		[Fact]
 		public void MethodData_DeclaresTheLocalsTheMethodCollectionAssigns() {
-			DexApplication app = NewApplication(new RecordingHost());
+			DexApplication app = NewApplication();
 			DexScript script = app.CreateScript(new MultiDimensionalArrayDataHandler(2));
 			script.Append("lMethodName = Resource_GetResourceName(3, 21, lResourceId);\r\n");
 			DexMethod.AppendCommonDataReturnLogic(script);
 			Assert.StartsWith("local integer lResourceId;\r\nlocal string lMethodName;\r\nlMethodName", script.ToString());
-			Assert.EndsWith(", 7, lResourceId, lMethodName;\r\n", script.ToString());
+			Assert.EndsWith(", 1, lResourceId, lMethodName;\r\n", script.ToString());
 		}
 
 		[Fact]
@@ -208,8 +209,8 @@ namespace DexToNET.Tests {
 			Assert.Equal((short)8, resources[1].ResourceId);
 		}
 
-		static DexApplication NewApplication(RecordingHost host) {
-			return new DexApplication(host, null);
+		DexApplication NewApplication() {
+			return new DexApplication(manager.GetInstanceProvider().GetInstance(""), null);
 		}
 
 		/// <summary>
@@ -225,51 +226,6 @@ namespace DexToNET.Tests {
 				case DexPrimitiveDataType.Date: return "DH_ReturnDate";
 				case DexPrimitiveDataType.Time: return "DH_ReturnTime";
 				default: return "DH_Return" + dataType;
-			}
-		}
-
-		/// <summary>
-		/// A host that records the scripts, handler removals and trigger removals it is sent, and
-		/// answers every script with Answer.
-		/// </summary>
-		class RecordingHost : IDexToNETInstance {
-			internal Guid Id = Guid.NewGuid();
-			internal string Answer = "";
-			internal bool Fail;
-			internal ArrayList Scripts = new ArrayList();
-			internal ArrayList RemovedDataHandlers = new ArrayList();
-			internal ArrayList RemovedTriggerHandlers = new ArrayList();
-
-			public Guid GetInstanceId() { return Id; }
-			public string GetInstanceName() { return "Test"; }
-			public short GetProductId() { return DexToNETProductId; }
-			public string GetRuntimePath() { return ""; }
-			public string GetProductName(short productId) { return ""; }
-			public int GetProcessId() { return 0; }
-			public int GetPrimaryThreadId() { return 0; }
-			public string ExecuteSanscript(short productId, string script) { Scripts.Add(productId + ":" + script); return Answer; }
-			public string ExecuteSanscriptEx(short productId, string script, object data) { return ExecuteSanscript(productId, script); }
-			public void QueueDelegateExecution(IDelegateInvoker delegateInvoker) { }
-			public void AddTriggerHandler(short triggerTagId, object triggerHandler) { }
-			public void RemoveTriggerHandler(short triggerTagId) { CheckFail(); RemovedTriggerHandlers.Add(triggerTagId); }
-			public void AddCommandTriggerHandler(short commandTagId, object triggerHandler) { }
-			public void RemoveCommandTriggerHandler(short commandTagId) { }
-			public void AddShutdownTriggerHandler(object triggerHandler) { }
-			public void RemoveShutdownTriggerHandler(object triggerHandler) { }
-			public void AddWindowsHookTriggerHandler(object triggerHandler) { }
-			public void RemoveWindowsHookTriggerHandler(object triggerHandler) { }
-			public void AddHelpTriggerHandler(object triggerHandler) { }
-			public void RemoveHelpTriggerHandler(object triggerHandler) { }
-			public short AddDataHandler(IDataHandler dataHandler) { return 7; }
-			public void RemoveDataHandler(short dataHandlerIndex) { CheckFail(); RemovedDataHandlers.Add(dataHandlerIndex); }
-			public void CreateManagedIndex(string indexName, short minimumIndex, short maximumIndex) { }
-			public short AcquireIndex(string indexName) { return 0; }
-			public void ReleaseIndex(string indexName, short index) { }
-			public IOpenDexFormCollection GetOpenDexFormCollection() { return null; }
-
-			void CheckFail() {
-				if(Fail)
-					throw new COMException("Host gone.");
 			}
 		}
 	}

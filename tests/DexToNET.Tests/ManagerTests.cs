@@ -18,6 +18,7 @@ namespace DexToNET.Tests
     internal sealed class RecordingDexterity : IDexterityInstance
     {
         public ArrayList Scripts = new ArrayList();
+        public string Answer = "";
 
         public string GetDexToNETInstanceName() { return "TEST"; }
         public short GetDexToNETProductId() { return 5964; }
@@ -27,7 +28,7 @@ namespace DexToNET.Tests
         public string ExecuteSanscript(short productId, string script)
         {
             Scripts.Add(productId + ":" + script);
-            return "";
+            return Answer;
         }
 
         public string ExecuteSanscriptEx(short productId, string script, object data)
