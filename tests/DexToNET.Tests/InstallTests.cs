@@ -71,10 +71,10 @@ namespace DexToNET.Tests {
 		}
 
 		/// <summary>
-		/// Runs the installer with the built config, where DexToNETVersion is the given version and
-		/// the runtime settings are those of the test, and returns its exit code.
+		/// Writes the built config beside the copy of the exe, with the given DexToNETVersion and
+		/// the test's runtime settings, and returns its path.
 		/// </summary>
-		private int Install(string version, string args) {
+		private string Configure(string version) {
 			XmlDocument config = new XmlDocument();
 			config.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dextonetfx.exe.config"));
 			Set(config, "DexToNETVersion", version);
@@ -84,14 +84,23 @@ namespace DexToNET.Tests {
 			Set(config, "RuntimeVersions", "10.0, 11.0, 20.0");
 			Set(config, "RuntimePathRegistryKey0", @"SOFTWARE\DexToNET.Tests\RuntimePath");
 			config.Save(Path.Combine(app, "dextonetfx.exe.config"));
-			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "dextonetfx.exe") + "\" " + args);
+			return Path.Combine(app, "dextonetfx.exe.config");
+		}
+
+		/// <summary>
+		/// Runs the copy of the installer with that config and returns its exit code.
+		/// </summary>
+		private int Install(string version, string args) {
+			Configure(version);
+			// Mono splits the arguments as a shell does, so the backslashes are doubled.
+			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "dextonetfx.exe") + "\" " + args.Replace(@"\", @"\\"));
 			start.UseShellExecute = false;
 			start.WorkingDirectory = root;
 			start.EnvironmentVariables["MONO_IOMAP"] = "all";
 			start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(root, "registry");
 			start.EnvironmentVariables["FUSION_GAC_ROOT"] = Path.Combine(root, "gac");
 			using (Process process = Process.Start(start)) {
-				if (!process.WaitForExit(120000)) {
+				if (!process.WaitForExit(60000)) {
 					process.Kill();
 					throw new TimeoutException("dextonetfx.exe " + args);
 				}
@@ -126,6 +135,7 @@ namespace DexToNET.Tests {
 			Assert.True(Directory.Exists(Path.Combine(root, "gac/mono/gac/Jalvanix.DexToNET")));
 			Assert.Contains("IDexToNETInstance", File.ReadAllText(Path.Combine(root, "Jalvanix/Jalvanix.DexToNET.Interface.tlb")));
 			Assert.Contains(">02.01.035<", Registry(@"SOFTWARE\Jalvanix Inc.\DexToNET\Interface"));
+			Assert.Contains("{", File.ReadAllText(Path.Combine(root, "registry/ClassesRoot/jalvanix.dextonet.dextonetmanager/clsid/values.xml")));
 			foreach (string runtime in new string[] { first, root + "/second" }) {
 				Assert.Equal("10.0 chunk", Installed(runtime));
 				Assert.True(Directory.Exists(runtime.Replace('\\', '/') + "/DexToNET"));
@@ -153,6 +163,17 @@ namespace DexToNET.Tests {
 			Assert.Equal(0, Install("02.01.035", "/s /a"));
 			Assert.Equal("chunk", Installed(installed));
 			Assert.Equal("chunk", Installed(registered));
+		}
+
+		/// <summary>
+		/// A UNC path is warned about even when silent, once for all such paths. Run in this process
+		/// so that the warning can be closed; Data is then missing, so the install fails.
+		/// </summary>
+		[Fact]
+		public void NetworkPathIsWarnedOnceEvenWhenSilent() {
+			string unc = "\\" + Runtime("runtime", "10.0.0.0");
+			string log = InstallerRun.Run(Configure("02.01.035"), new string[0], false, "/s", unc + ";" + unc + "\\");
+			Assert.StartsWith("MessageBoxForm, exit -2, ", log);
 		}
 
 		/// <summary>
