@@ -1,7 +1,9 @@
 // Stand-in for the Dexterity runtime (not a rebuilt Dexterity): the tables the interpreter
 // dispatches through. Each area of the runtime (core built-ins, resources, system calls, data
 // handlers, and later forms, reports, …) is a class implementing ISanscriptArea in a file of its
-// own; every such class in this assembly registers its parts once, at first use.
+// own (Areas/); every such class in this assembly registers its parts once, at first use. An area
+// keeps its run-time state in a partial part of DexterityHost (per runtime) or ScriptRun (per
+// run); field values live in DexterityHost.Fields.
 using System;
 using System.Collections;
 
