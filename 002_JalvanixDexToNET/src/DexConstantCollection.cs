@@ -68,6 +68,9 @@ namespace Jalvanix.DexToNET
                         catch (ArgumentOutOfRangeException)
                         {
                         }
+                        catch (SanscriptException)
+                        {
+                        }
                     }
                     constant = new DexConstant(_product, constantName);
                     _constantsByName.Add(constantName, constant);

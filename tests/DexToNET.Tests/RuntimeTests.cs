@@ -105,6 +105,7 @@ namespace DexToNET.Tests {
 			Assert.Equal((short)2, _main.Formats["Account Format"].ResourceId);
 			Assert.Equal(12.5m, _main.Constants["TAX_RATE"].Value);
 			Assert.Equal("Fabrikam", _main.Constants["COMPANY_NAME"].Value);
+			Assert.Equal(250, Convert.ToInt32(_runtime.App.Products[(short)3000].Constants["PROJECT_LIMIT"].Value));
 			DexTable customer = _main.Tables["Customer"];
 			Assert.Equal(new object[] { DexDataSeriesType.Sales, "Customer Master", "RM00101", false, DexDBType.Sql }, new object[] { customer.Series, customer.DisplayName, customer.PhysicalName, customer.IsTempTable, customer.DefaultDatabaseType });
 			Assert.Equal(5, customer.Fields.Count);
