@@ -101,6 +101,7 @@ namespace Dexterity
 				mainWindow.Text = _dictionary.MainProduct.Name;
 				mainWindow.Width = 640;
 				mainWindow.Height = 480;
+				mainWindow.HelpRequested += new HelpEventHandler(OnMainWindowHelpRequested);
 				Application.Run(mainWindow);
 			}	finally {
 				Stop();
