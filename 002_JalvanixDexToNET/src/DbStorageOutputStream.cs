@@ -92,7 +92,7 @@ namespace Jalvanix.DexToNET
         {
             get
             {
-                return _buffer != null;
+                return true;
             }
         }
         /// <summary>
@@ -138,10 +138,6 @@ namespace Jalvanix.DexToNET
             {
                 throw new ArgumentNullException("buffer");
             }
-            if (_buffer == null)
-            {
-                throw new ObjectDisposedException(null, "Cannot write to a closed stream.");
-            }
             // Negative offset and count are not checked here. They fail later, in Array.Copy.
             if (offset > buffer.Length)
             {
@@ -182,13 +178,11 @@ namespace Jalvanix.DexToNET
             }
         }
         /// <summary>
-        /// Flushes the final partial chunk before closing. An empty buffer sends nothing. A closed
-        /// stream takes no more writes.
+        /// Flushes the final partial chunk before closing. An empty buffer sends nothing.
         /// </summary>
         public override void Close()
         {
             InternalFlush();
-            _buffer = null;
             base.Close();
         }
         /// <summary>

@@ -73,12 +73,14 @@ namespace DexToNET.Tests {
 		}
 
 		[Fact]
-		public void DbStorage_RejectsAWriteAfterCloseAndUserClassWithUser() {
-			Stream stream = _runtime.App.DbStorage.OpenWrite(DbStorageScope.System, Guid.NewGuid(), Guid.NewGuid());
-			stream.Write(new byte[10], 0, 10);
+		public void DbStorage_SendsAWriteAfterCloseAsTheNextChunkAndRefusesUserClassWithUser() {
+			Guid storeType = Guid.NewGuid(), storeId = Guid.NewGuid();
+			Stream stream = _runtime.App.DbStorage.OpenWrite(DbStorageScope.System, storeType, storeId);
+			stream.Write(new byte[] { 1, 2 }, 0, 2);
 			stream.Close();
-			Assert.False(stream.CanWrite);
-			Assert.Throws<ObjectDisposedException>(delegate() { stream.Write(new byte[10], 0, 10); });
+			stream.Write(new byte[] { 3 }, 0, 1);
+			stream.Close();
+			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(_runtime.Host.GetStoreFile((short)DbStorageScope.System, storeType.ToString("N"), storeId.ToString("N"))));
 			Assert.Throws<ArgumentException>(delegate() { _runtime.App.DbStorage.OpenWrite(DbStorageScope.UserClass | DbStorageScope.User, Guid.NewGuid(), Guid.NewGuid()); });
 		}
 
