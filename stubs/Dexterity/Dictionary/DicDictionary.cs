@@ -54,7 +54,9 @@ namespace Dexterity
 
 		/// <summary>
 		/// Reads a Dex.dic file: &lt;dictionary instance="…"&gt; with one &lt;product id name&gt; per
-		/// product and, inside, one element per resource (see the sample Dex.dic).
+		/// product and, inside, one element per resource (see the sample Dex.dic). A product marked
+		/// builtin is the runtime's own (its Script Explorer): scripts run in it, but it is not in
+		/// the launch set.
 		/// </summary>
 		public DicDictionary(string path)	{
 			XmlDocument doc = new XmlDocument();
@@ -73,10 +75,12 @@ namespace Dexterity
 						product.Add(CreateResource(product, element));
 					}
 				}
-				_products.Add(product);
+				if (!BoolAttr(productElement, "builtin")) {
+					_products.Add(product);
+				}
 				_productsById[product.Id] = product;
 			}
-			foreach (DicProduct product in _products) {
+			foreach (DicProduct product in _productsById.Values) {
 				product.Link(this);
 			}
 		}
