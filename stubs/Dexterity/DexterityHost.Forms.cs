@@ -134,7 +134,7 @@ namespace Dexterity
 		}
 
 		/// <summary>
-		/// The window's state; a window of a form that is not open has the state it opens with.
+		/// The window's state, kept after it closes until its form opens again.
 		/// </summary>
 		public WindowStatus GetWindowStatus(DicWindow window)	{
 			WindowStatus status = (WindowStatus)_windows[window];
@@ -160,14 +160,11 @@ namespace Dexterity
 				status = new FieldStatus();
 				status.Field = reference.WindowField;
 				status.Caption = reference.WindowField.Name;
+				// Visible, editable and tab stop at first (FieldArea's FIELD_PROP_* numbers).
 				status.Properties = new bool[] { false, true, false, false, true, false, true, false, false, false, false, false };
 				_fieldStatus[cell] = status;
 			}
 			return status;
-		}
-
-		public DicWindow ActiveWindow	{
-			get { return _activeWindow; }
 		}
 
 		public FieldCell FocusedCell	{
