@@ -34,9 +34,6 @@ namespace Jalvanix.DexToNET {
 		private const string ContainerIndexName = "D2N_Windows";
 		private const short ContainerIndexMinimum = 1;
 		private const short ContainerIndexMaximum = 999;
-		private const int WM_MOVE = 0x0003;
-		private const int WM_SIZE = 0x0005;
-		private const int WM_NCDESTROY = 0x0082;
 
 		private IDexToNETInstance _instance;
 		private DexToNETLicenseProvider.DexToNETLicense _license;
@@ -876,16 +873,16 @@ namespace Jalvanix.DexToNET {
 			WindowHook hook = (WindowHook)_windowHooks[message.HWnd];
 			if(hook == null)
 				return;
-			switch(message.Msg) {
-				case WM_MOVE:
+			switch((Win32API.WindowMessage)message.Msg) {
+				case Win32API.WindowMessage.MOVE:
 					if(hook.LocationHandlers != null)
 						hook.LocationHandlers(sender, ref message, ref messageHandled);
 					break;
-				case WM_SIZE:
+				case Win32API.WindowMessage.SIZE:
 					if(hook.SizeHandlers != null)
 						hook.SizeHandlers(sender, ref message, ref messageHandled);
 					break;
-				case WM_NCDESTROY:
+				case Win32API.WindowMessage.NCDESTROY:
 					// The window is gone and releases its subclassing itself; its handle may be
 					// reused by a new window.
 					_windowHooks.Remove(message.HWnd);
