@@ -43,15 +43,7 @@ namespace DexToNET.Tests {
 		/// path beginning with '/' is taken for a switch.
 		/// </summary>
 		private string Runtime(string name, string fileVersion) {
-			string folder = Path.Combine(root, name);
-			Directory.CreateDirectory(folder);
-			AssemblyBuilder exe = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Dex"), AssemblyBuilderAccess.Save, folder);
-			exe.SetCustomAttribute(new CustomAttributeBuilder(typeof(AssemblyFileVersionAttribute).GetConstructor(new Type[] { typeof(string) }), new object[] { fileVersion }));
-			exe.DefineVersionInfoResource();
-			exe.DefineDynamicModule("Dex.exe", "Dex.exe");
-			exe.Save("Dex.exe");
-			File.WriteAllText(Path.Combine(folder, "Dex.set"), "");
-			return folder.Replace('/', '\\');
+			return InstallerFixture.MakeRuntime(root, name, fileVersion, true).Replace('/', '\\');
 		}
 
 		private void Chunk(string folder, string text) {

@@ -24,9 +24,9 @@ namespace DexToNET.Tests {
 		public readonly string Valid, NoSet, OldVersion, ConfigFile;
 
 		public InstallerFixture() {
-			Valid = MakeRuntime("valid", "10.0.1.2", true);
-			NoSet = MakeRuntime("noset", "10.0.1.2", false);
-			OldVersion = MakeRuntime("old", "9.0.0.0", true);
+			Valid = MakeRuntime(Root, "valid", "10.0.1.2", true);
+			NoSet = MakeRuntime(Root, "noset", "10.0.1.2", false);
+			OldVersion = MakeRuntime(Root, "old", "9.0.0.0", true);
 			// The installer's own config, plus the registry value to read for /a.
 			XmlDocument config = new XmlDocument();
 			config.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dextonetfx.exe.config"));
@@ -41,8 +41,11 @@ namespace DexToNET.Tests {
 			}
 		}
 
-		private string MakeRuntime(string name, string fileVersion, bool withSet) {
-			string folder = Path.Combine(Root, name);
+		/// <summary>
+		/// A runtime folder under root with a Dex.exe of the given file version and, if asked, Dex.set.
+		/// </summary>
+		internal static string MakeRuntime(string root, string name, string fileVersion, bool withSet) {
+			string folder = Path.Combine(root, name);
 			Directory.CreateDirectory(folder);
 			AssemblyBuilder exe = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Dex"), AssemblyBuilderAccess.Save, folder);
 			exe.SetCustomAttribute(new CustomAttributeBuilder(typeof(AssemblyFileVersionAttribute).GetConstructor(new Type[] { typeof(string) }), new object[] { fileVersion }));
