@@ -126,30 +126,6 @@ namespace Jalvanix.DexToNET {
 			}
 		}
 
-		/// <summary>
-		/// Occurs when a native window is created in the runtime process (the manager's CBT hook).
-		/// </summary>
-		internal event NativeWindowEventHander WindowCreated {
-			add {
-				TriggerDispatcher.AddWindowCreateEventHandler(value);
-			}
-			remove {
-				TriggerDispatcher.RemoveWindowCreateEventHandler(value);
-			}
-		}
-
-		/// <summary>
-		/// Occurs when a native window is destroyed in the runtime process (the manager's CBT hook).
-		/// </summary>
-		internal event NativeWindowEventHander WindowDestroyed {
-			add {
-				TriggerDispatcher.AddWindowDestroyEventHandler(value);
-			}
-			remove {
-				TriggerDispatcher.RemoveWindowDestroyEventHandler(value);
-			}
-		}
-
 		#endregion Event Declarations
 
 		#region Public Instance Properties

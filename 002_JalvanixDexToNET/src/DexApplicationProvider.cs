@@ -290,6 +290,7 @@ namespace Jalvanix.DexToNET {
 			// skipped, and false is returned once slot 99 has been passed. Current builds a new
 			// DexApplication on each access.
 			_index++;
+			_instance = null;
 			while(_index < 100) {
 				_instance = DexApplication.GetDexToNETInstance(_index);
 				if(_instance != null)

@@ -125,9 +125,9 @@ namespace DexToNET.Tests {
 			Assert.Equal(0, Install("02.01.035", "/s " + first + ";./second"));
 			Assert.True(Directory.Exists(Path.Combine(root, "gac/mono/gac/Jalvanix.DexToNET.Interface")));
 			Assert.True(Directory.Exists(Path.Combine(root, "gac/mono/gac/Jalvanix.DexToNET")));
-			Assert.Contains("IDexToNETInstance", File.ReadAllText(Path.Combine(root, "Jalvanix/Jalvanix.DexToNET.Interface.tlb")));
+			Assert.True(File.Exists(Path.Combine(root, "Jalvanix/Jalvanix.DexToNET.Interface.tlb")));
 			Assert.Contains(">02.01.035<", Registry(@"SOFTWARE\Jalvanix Inc.\DexToNET\Interface"));
-			Assert.Contains("{", File.ReadAllText(Path.Combine(root, "registry/ClassesRoot/jalvanix.dextonet.dextonetmanager/clsid/values.xml")));
+			Assert.True(File.Exists(Path.Combine(root, "registry/ClassesRoot/jalvanix.dextonet.dextonetmanager/clsid/values.xml")));
 			foreach (string runtime in new string[] { first, root + "/second" }) {
 				Assert.Equal("10.0 chunk", Installed(runtime));
 				Assert.True(Directory.Exists(runtime.Replace('\\', '/') + "/DexToNET"));

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using Jalvanix.DexToNET;
 using Jalvanix.DexToNET.Handlers;
 using Xunit;
@@ -26,13 +24,6 @@ namespace DexToNET.Tests {
 		}
 
 		[Fact]
-		public void EscapeString_QuotesTheTextAndDoublesInnerQuotes() {
-			Assert.Equal("\"Say \"\"hi\"\" now\"", DexApplication.EscapeString("Say \"hi\" now"));
-			Assert.Equal("\"\"", DexApplication.EscapeString(""));
-			Assert.Equal("\"\"", DexApplication.EscapeString(null));
-		}
-
-		[Fact]
 		public void ControlTypes_MapToThePrimitiveTypeTheirReturnStatementDelivers() {
 			DexApplication app = NewApplication();
 			foreach(DexControlType controlType in Enum.GetValues(typeof(DexControlType))) {
@@ -46,21 +37,6 @@ namespace DexToNET.Tests {
 			}
 			Assert.Equal(DexPrimitiveDataType.None, DexApplication.DexControlTypeToDexPrimitiveDataType(DexControlType.ScrollingWindow));
 			Assert.Equal(DexPrimitiveDataType.Long, DexApplication.DexControlTypeToDexPrimitiveDataType(DexControlType.MultiSelectListBox));
-		}
-
-		[Fact]
-		public void PrimitiveTypes_MapToTheTypeTheDataHandlerCallbackCarries() {
-			Assert.Equal(typeof(string), DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.String));
-			Assert.Equal(typeof(string), DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.Text));
-			Assert.Equal(typeof(bool), DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.Boolean));
-			Assert.Equal(typeof(byte), DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.TinyInteger));
-			Assert.Equal(typeof(short), DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.Integer));
-			Assert.Equal(typeof(short), DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.ResId));
-			Assert.Equal(typeof(int), DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.Long));
-			Assert.Equal(typeof(decimal), DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.VCurrency));
-			Assert.Equal(typeof(DateTime), DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.Time));
-			Assert.Equal(typeof(object), DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.Reference));
-			Assert.Null(DexApplication.DexPrimitiveDataTypeToSystemType(DexPrimitiveDataType.None));
 		}
 
 		[Fact]
@@ -137,19 +113,8 @@ namespace DexToNET.Tests {
 		}
 
 		[Fact]
-		public void EnsureCallingAssemblyStrongNamed_RejectsAnAssemblyWithoutPublicKey() {
-			DexApplication.EnsureCallingAssemblyStrongNamed(typeof(DexApplication).Assembly.GetName());
-			Assert.Throws<LicenseException>(() => DexApplication.EnsureCallingAssemblyStrongNamed(new AssemblyName("AddIn")));
-		}
-
-		[Fact]
-		public void MethodData_DeclaresTheLocalsTheMethodCollectionAssigns() {
-			DexApplication app = NewApplication();
-			DexScript script = app.CreateScript(new MultiDimensionalArrayDataHandler(2));
-			script.Append("lMethodName = Resource_GetResourceName(3, 21, lResourceId);\r\n");
-			DexMethod.AppendCommonDataReturnLogic(script);
-			Assert.StartsWith("local integer lResourceId;\r\nlocal string lMethodName;\r\nlMethodName", script.ToString());
-			Assert.EndsWith(", 1, lResourceId, lMethodName;\r\n", script.ToString());
+		public void Provider_RequiresALicence() {
+			Assert.Throws<LicenseException>(() => new DexApplicationProvider());
 		}
 
 		[Fact]

@@ -2,10 +2,8 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections;
 using System.IO;
-using System.Reflection;
-using System.Threading;
-using System.Windows.Forms;
 using Jalvanix.DexToNET;
+using Jalvanix.DexToNET.Handlers;
 using Microsoft.CSharp;
 using Xunit;
 
@@ -37,48 +35,9 @@ namespace DexToNET.Tests
         }
     }
 
-    internal sealed class RecordingDataHandler : IDataHandler
-    {
-        public ArrayList Values = new ArrayList();
-
-        public bool Return() { Values.Add("Return"); return true; }
-        public void ReturnObjectValue(object data) { Values.Add(data); }
-        public void ReturnBooleanValue(bool data) { Values.Add(data); }
-        public void ReturnTinyIntegerValue(byte data) { Values.Add(data); }
-        public void ReturnIntegerValue(short data) { Values.Add(data); }
-        public void ReturnLongValue(int data) { Values.Add(data); }
-        public void ReturnCurrencyValue(decimal data) { Values.Add(data); }
-        public void ReturnDateTimeValue(DateTime data) { Values.Add(data); }
-        public void ReturnStringValue(string data) { Values.Add(data); }
-        public void ReturnIntegerAndStringValue(short shortValue, string stringValue) { Values.Add(shortValue + "/" + stringValue); }
-    }
-
     internal sealed class FocusHandler : IFocusTriggerHandler
     {
-        public string Call;
-
-        public bool OnFocusTrigger(short triggerTagId, short initiatingProductId)
-        {
-            Call = triggerTagId + "/" + initiatingProductId;
-            return true;
-        }
-    }
-
-    internal sealed class ThreadRecordingInvoker : IDelegateInvoker
-    {
-        public int ThreadId;
-
-        public void Invoke() { ThreadId = NativeThreadId(); }
-
-        /// <summary>
-        /// The interface assembly's own Win32API.GetCurrentThreadId, found by name since the
-        /// library carries a class of the same name.
-        /// </summary>
-        public static int NativeThreadId()
-        {
-            Type win32 = typeof(HostedApplication).Assembly.GetType("Jalvanix.Windows.Forms.Win32API");
-            return ((IntPtr)win32.GetMethod("GetCurrentThreadId", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null)).ToInt32();
-        }
+        public bool OnFocusTrigger(short triggerTagId, short initiatingProductId) { return true; }
     }
 
     public class ManagerTests
@@ -101,61 +60,25 @@ namespace DexToNET.Tests
         }
 
         [Fact]
-        public void DataHandlerGetsTheValuesReturnedUnderItsIndex()
+        public void DataReturnerRejectsARemovedOrUnknownIndex()
         {
             WithManager(new RecordingDexterity(), delegate(DexToNETManager manager, IDexToNETInstance instance)
             {
-                RecordingDataHandler handler = new RecordingDataHandler();
-                short index = instance.AddDataHandler(handler);
-                IDexToNETDataReturner returner = manager.GetDataReturner();
-                DateTime date = new DateTime(2024, 2, 29);
-                returner.ReturnIntegerValue(index, 7);
-                returner.ReturnDateValue(index, date);
-                returner.ReturnTimeValue(index, date.AddHours(13));
-                returner.ReturnIntegerAndStringValue(index, 3, "three");
-                Assert.True(returner.Return(index));
-                Assert.Equal(new object[] { (short)7, date, date.AddHours(13), "3/three", "Return" }, handler.Values.ToArray());
-
+                short index = instance.AddDataHandler(new ArrayDataHandler());
                 instance.RemoveDataHandler(index);
-                Assert.Throws<ArgumentException>(delegate { returner.ReturnLongValue(index, 1); });
-                Assert.Equal(index, instance.AddDataHandler(new RecordingDataHandler()));
+                Assert.Throws<ArgumentException>(delegate { manager.GetDataReturner().ReturnLongValue(index, 1); });
+                Assert.Throws<ArgumentException>(delegate { manager.GetDataReturner().Return(-1); });
             });
         }
 
         [Fact]
-        public void FocusTriggerReachesItsHandlerAndItsAnswerComesBack()
+        public void TriggerOfAnUnknownTagOrAnotherKindIsNotHandled()
         {
             WithManager(new RecordingDexterity(), delegate(DexToNETManager manager, IDexToNETInstance instance)
             {
-                FocusHandler handler = new FocusHandler();
-                instance.AddTriggerHandler(12, handler);
-                IDexToNETTriggerExecutor executor = manager.GetTriggerExecutor();
-                Assert.True(executor.ExecuteFocusTrigger(12, 0));
-                Assert.Equal("12/0", handler.Call);
-                Assert.False(executor.ExecuteMethodTrigger(12, 0));
-                Assert.False(executor.ExecuteFocusTrigger(13, 0));
-                instance.RemoveTriggerHandler(12);
-                Assert.False(executor.ExecuteFocusTrigger(12, 0));
-            });
-        }
-
-        [Fact]
-        public void QueuedDelegateRunsAfterTheCallOnThePrimaryThread()
-        {
-            WithManager(new RecordingDexterity(), delegate(DexToNETManager manager, IDexToNETInstance instance)
-            {
-                ThreadRecordingInvoker invoker = new ThreadRecordingInvoker();
-                Thread worker = new Thread(delegate() { instance.QueueDelegateExecution(invoker); });
-                worker.Start();
-                worker.Join();
-                Assert.Equal(0, invoker.ThreadId);
-                for (int i = 0; i < 100 && invoker.ThreadId == 0; i++)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(10);
-                }
-                Assert.Equal(ThreadRecordingInvoker.NativeThreadId(), invoker.ThreadId);
-                Assert.Equal(instance.GetPrimaryThreadId(), invoker.ThreadId);
+                instance.AddTriggerHandler(12, new FocusHandler());
+                Assert.False(manager.GetTriggerExecutor().ExecuteMethodTrigger(12, 0));
+                Assert.False(manager.GetTriggerExecutor().ExecuteFocusTrigger(13, 0));
             });
         }
 

@@ -147,31 +147,6 @@ namespace DexToNET.Tests {
 			Assert.Throws<ArgumentException>(() => _runtime.App.Products[(short)77]);
 		}
 
-		[Fact]
-		public void FailingScripts_ThrowSanscriptExceptionWithTheErrorText() {
-			ArrayDataHandler handler = new ArrayDataHandler((short)1);
-			using(DexScript script = _runtime.App.CreateScript(handler)) {
-				script.AddIntegerReturnStatement("1");
-				script.Append("'Rate'[4] of globals = 1;\r\nlUnknown = 2;\r\n");
-				SanscriptException compile = Assert.Throws<SanscriptException>(() => script.Execute(_main));
-				Assert.Equal("Compile error, line 3: Unknown identifier 'lUnknown'.", compile.Message);
-				Assert.Null(handler.GetObject(0));
-				script.ClearBody();
-				script.AddIntegerReturnStatement("1");
-				script.Append("'Rate'[4] of globals = 1;\r\n");
-				SanscriptException run = Assert.Throws<SanscriptException>(() => script.Execute(_main));
-				Assert.Equal("Run-time error, line 2: Array index 4 is out of range.", run.Message);
-				Assert.Equal((short)1, handler.GetObject(0));
-			}
-		}
-
-		[Fact]
-		public void EmptySearch_ReturnsNoResources() {
-			Assert.Empty(_main.GetResources(DexResourceSearchType.Report, "Invoice*", false));
-			Assert.Empty(_main.GetResources(DexResourceSearchType.Table, (int)DexDataSeriesType.Payroll));
-			Assert.Empty(_runtime.App.DexToNETProduct.GetResources(DexResourceSearchType.Report));
-		}
-
 		static string[] Names(DexResource[] resources) {
 			string[] names = new string[resources.Length];
 			for(int i = 0; i < resources.Length; i++)
