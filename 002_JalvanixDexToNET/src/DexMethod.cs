@@ -111,15 +111,6 @@ namespace Jalvanix.DexToNET {
 		}
 
 		/// <summary>
-		/// Gets whether this is a procedure or a function.
-		/// </summary>
-		public DexMethodType MethodType {
-			get {
-				return _methodType;
-			}
-		}
-
-		/// <summary>
 		/// Gets the Dexterity product that owns this method.
 		/// </summary>
 		public DexProduct Product {

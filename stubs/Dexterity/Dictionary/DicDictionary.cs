@@ -217,10 +217,6 @@ namespace Dexterity
 			return resources;
 		}
 
-		public DicDataType GetDataType(string name)	{
-			return (DicDataType)GetResource(DicDictionary.DataType, name);
-		}
-
 		public DicField GetField(string name)	{
 			return (DicField)GetResource(DicDictionary.Field, name);
 		}

@@ -510,15 +510,6 @@ namespace Dexterity.Sanscript
 			return ToAssignable(ParsePrimary(), first);
 		}
 
-		public FieldExpr ParseField()	{
-			Token first = Peek();
-			FieldExpr field = ParsePrimary() as FieldExpr;
-			if (field == null) {
-				throw new SanscriptCompileError("A field is expected at '" + first.Text + "'.", first.Line);
-			}
-			return field;
-		}
-
 		/// <summary>
 		/// The value of a literal or constant expression, as an integer.
 		/// </summary>

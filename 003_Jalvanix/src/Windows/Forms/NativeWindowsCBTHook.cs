@@ -13,7 +13,6 @@ namespace Jalvanix.Windows.Forms
         /// Zero means "not hooked". SetHook and UnHook both rely on this.
         /// </summary>
         private nint _hookHandle = 0;
-        private nint _hModuleInstance;
         private nint _threadId;
         /// <summary>
         /// Keeps the delegate alive while native code calls through it.
@@ -28,26 +27,14 @@ namespace Jalvanix.Windows.Forms
         /// maximizing, moving, sizing or focusing a window, and before completing a system command.
         /// </summary>
         /// <param name="hookHandler">A delegate to be called for a Win32API WH_CBT hook notification.</param>
-        /// <param name="hModuleInstance">Handle to the DLL containing the hook procedure.</param>
         /// <param name="threadId">The identifier of the thread with which the hook procedure is to be associated.</param>
-        public NativeWindowsCBTHook( CBTHookHandler hookHandler , nint hModuleInstance , nint threadId )
+        public NativeWindowsCBTHook( CBTHookHandler hookHandler , nint threadId )
         {
             if( hookHandler == null )
                 throw new ArgumentNullException( "hookHandler" );
             _hookHandler = hookHandler;
-            _hModuleInstance = hModuleInstance;
             _threadId = threadId;
             _hookProc = ( Win32API.CBTProc ) CBTProc;
-        }
-
-        public NativeWindowsCBTHook( CBTHookHandler hookHandler , nint threadId )
-            : this( hookHandler , 0 , threadId )
-        {
-        }
-
-        public NativeWindowsCBTHook( CBTHookHandler hookHandler )
-            : this( hookHandler , 0 , 0 )
-        {
         }
 
         ~NativeWindowsCBTHook()
@@ -63,7 +50,7 @@ namespace Jalvanix.Windows.Forms
         public void SetHook()
         {
             if( _hookHandle == 0 )
-                _hookHandle = Win32API.SetWindowsHookEx( Win32API.WindowHookType.CBT , _hookProc , _hModuleInstance , _threadId );
+                _hookHandle = Win32API.SetWindowsHookEx( Win32API.WindowHookType.CBT , _hookProc , IntPtr.Zero , _threadId );
             else
                 throw new InvalidOperationException( "Hook already set." );
         }
