@@ -158,14 +158,14 @@ namespace DexToNET.Tests {
 		}
 
 		/// <summary>
-		/// A UNC path is warned about even when silent, once for all such paths. Run in this process
-		/// so that the warning can be closed; Data is then missing, so the install fails.
+		/// A silent run shows no warning for a UNC path. Run in this process so that a warning
+		/// would be seen and closed; Data is then missing, so the install fails.
 		/// </summary>
 		[Fact]
-		public void NetworkPathIsWarnedOnceEvenWhenSilent() {
+		public void NetworkPathIsNotWarnedWhenSilent() {
 			string unc = "\\" + Runtime("runtime", "10.0.0.0");
 			string log = InstallerRun.Run(Configure("02.01.035"), new string[0], false, "/s", unc + ";" + unc + "\\");
-			Assert.StartsWith("MessageBoxForm, exit -2, ", log);
+			Assert.StartsWith("exit -2, ", log);
 		}
 
 		/// <summary>

@@ -224,7 +224,8 @@ namespace DexToNETRuntimeInstaller {
                     _runtimeVersions[i] = decimal.Parse(versions[i].Trim(), CultureInfo.InvariantCulture);
                 }
             } catch (Exception) {
-                if (!SilentMode) {
+                // The arguments are not parsed yet, so a silent switch is looked for here.
+                if (!SilentMode && Array.FindIndex(args, arg => arg.ToLower() == "-s" || arg.ToLower() == "/s") < 0) {
 			        MessageBox.Show("Error reading configuration file. Installation failed.",
 			                        Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
    		        }
@@ -288,8 +289,8 @@ namespace DexToNETRuntimeInstaller {
         private static InstallResult PerformInstallation() {
             foreach (string path in SelectedRuntimePaths) {
                 // UNC paths are tested first. The warning is shown at most once, whatever the
-                // number of network paths.
-                if (path.StartsWith(@"\\") || GetDriveType(Path.GetPathRoot(path)) == DriveType.Remote) {
+                // number of network paths, and never in silent mode.
+                if (!SilentMode && (path.StartsWith(@"\\") || GetDriveType(Path.GetPathRoot(path)) == DriveType.Remote)) {
 			        MessageBox.Show("One or more of the selected installation paths appears to be a network path. In order for these DexToNET installations to function properly you must ensure that these network paths are fully trusted by the .NET framework. Use the \"Microsoft .NET Framework Configuration\" tool to confirm your security settings for these locations.",
 		        	                Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 	        		break;
@@ -342,7 +343,7 @@ namespace DexToNETRuntimeInstaller {
         }
 
         /// <summary>
-        /// Skipped only when the file exists and the registry holds a version string ordering above
+        /// Skipped only when the file exists and the registry holds a version number above
         /// DexToNETVersion. A missing key or value leads to an update.
         /// </summary>
         private static void InstallDexToNETInterfaceDLL() {
@@ -356,7 +357,7 @@ namespace DexToNETRuntimeInstaller {
                 interfaceKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Jalvanix Inc.\DexToNET\Interface");
                 if (interfaceKey != null) {
                     string version = interfaceKey.GetValue("") as string;
-                    if (version != null && version.CompareTo(Program.DexToNETVersion) > 0) {
+                    if (version != null && new Version(version).CompareTo(new Version(Program.DexToNETVersion)) > 0) {
 						// existing version is newer so don't update interface DLL
 						updateInterfaceDLL = false;
 					} else {
@@ -395,6 +396,7 @@ namespace DexToNETRuntimeInstaller {
                 // The key's default value records the installed version for the check above on
                 // later runs.
                 interfaceKey.SetValue("", Program.DexToNETVersion);
+                interfaceKey.Close();
             }
         }
 
@@ -456,7 +458,7 @@ namespace DexToNETRuntimeInstaller {
                     // Registry value names are the runtime paths without a trailing backslash, the
                     // same form written below.
                     string version = key.GetValue(path.TrimEnd('\\')) as string;
-                    if (version != null && version.CompareTo(Program.DexToNETVersion) > 0) {
+                    if (version != null && new Version(version).CompareTo(new Version(Program.DexToNETVersion)) > 0) {
 						// existing chunk is newer so don't update
 						updateChunkFile = false;
 					} else {
@@ -490,6 +492,7 @@ namespace DexToNETRuntimeInstaller {
                 // add chunk file to registry
                 RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Jalvanix Inc.\DexToNET\Chunk");
                 key.SetValue(path.TrimEnd('\\'), Program.DexToNETVersion);
+                key.Close();
             }
             
             // ensure DexToNET sub-directory is present

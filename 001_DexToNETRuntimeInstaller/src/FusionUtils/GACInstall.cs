@@ -12,9 +12,10 @@ namespace FusionUtils {
     internal class GACHelper : MarshalByRefObject {
         /// <summary>
         /// Runs inside the helper domain, so the assembly is loaded there and not in the caller's
-        /// domain.
+        /// domain. It is public, as a call through the cross-domain proxy reaches public methods
+        /// only.
         /// </summary>
-        internal string GetFullAssemblyName(string assemblyfilename) {
+        public string GetFullAssemblyName(string assemblyfilename) {
             Assembly asm = Assembly.LoadFrom(assemblyfilename);
             return asm.FullName;
         }
