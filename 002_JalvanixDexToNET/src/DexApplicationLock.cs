@@ -34,7 +34,8 @@ namespace Jalvanix.DexToNET {
 		}
 		
 		private void Dispose(bool disposing) {
-			if(_mutex != null) {
+			// Only the thread that acquired the mutex may release it, so the finalizer leaves it.
+			if(disposing && _mutex != null) {
 				_mutex.ReleaseMutex();
 				_mutex = null;
 			}

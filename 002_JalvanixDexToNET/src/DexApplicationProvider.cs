@@ -99,7 +99,7 @@ namespace Jalvanix.DexToNET {
 					dtnInst = null;
 					throw new ArgumentException("The specified service provider was unable to provide an IDexToNETInstanceProvider instance.", "serviceProvider");
 				}
-				if(dtnInst != null)
+				if(dtnInst != null && serviceProvider is System.ComponentModel.Design.IServiceContainer)
 					return new DexApplication(dtnInst, _license, (System.ComponentModel.Design.IServiceContainer)serviceProvider);
 				else
 					throw new ArgumentException("The specified service provider was unable to provide an IDexToNETInstanceProvider instance.", "serviceProvider");

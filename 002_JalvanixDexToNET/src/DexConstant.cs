@@ -60,13 +60,13 @@ namespace Jalvanix.DexToNET
             {
                 _value = Int32.Parse((String) _value);
             }
-            catch (FormatException)
+            catch (Exception e) when (e is FormatException || e is OverflowException)
             {
                 try
                 {
                     _value = Decimal.Parse((String) _value);
                 }
-                catch (FormatException)
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                 {
                 }
             }
@@ -198,6 +198,11 @@ namespace Jalvanix.DexToNET
         /// </returns>
         private static Object[] GetDexConstantData(DexProduct product, String constantName)
         {
+            // The name is read inside a quoted name below, so one holding a quote names no constant.
+            if (constantName.IndexOf('\'') >= 0)
+            {
+                throw new ArgumentOutOfRangeException("constantName", "Constant not found.");
+            }
             MultiDimensionalArrayDataHandler datatypeData =
                 new MultiDimensionalArrayDataHandler(3);
             using (DexScript script = product.Application.CreateScript(datatypeData))
@@ -209,7 +214,7 @@ namespace Jalvanix.DexToNET
                     ((Int16) DexResourceType.Constant).ToString() + ", lConstantName);\r\n");
                 AppendCommonDataReturnLogic(script);
                 // The constant's value is read by evaluating str() on the constant's name inside
-                // the script. The name is inserted unescaped, unlike the earlier literal.
+                // the script, as a quoted name.
                 script.Append("lValue = str('" + constantName + "');\r\n");
                 script.AddStringReturnStatement("lValue");
                 script.Execute(product);

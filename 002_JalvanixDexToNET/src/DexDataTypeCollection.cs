@@ -15,7 +15,7 @@ namespace Jalvanix.DexToNET
         private DexProduct _product;
         private DexDataType[] _enumeratedDatatypes;
         private Hashtable _datatypesById = new Hashtable();
-        private Hashtable _datatypesByName = new Hashtable();
+        private Hashtable _datatypesByName = new Hashtable(StringComparer.OrdinalIgnoreCase);
         internal DexDataTypeCollection(DexProduct product)
         {
             _product = product;

@@ -534,16 +534,17 @@ namespace Jalvanix.DexToNET
 					}
 					fieldNames = dataHandler.Array;
 
-					_enumeratedFields = new DexTableField[fieldNames.Length];
+					// A duplicate name from the host makes Add throw partway through the loop. The
+					// array is kept only once it is full, so the next read builds it again.
+					DexTableField[] fields = new DexTableField[fieldNames.Length];
+					_fieldsByName.Clear();
 					for (int i = 0; i < fieldNames.Length; i++)
 					{
 						DexTableField field = new DexTableField(_table, fieldNames[i]);
-						// A duplicate name from the host makes Add throw partway through the loop.
-						// _enumeratedFields is already assigned at that point, so it is left with
-						// null slots and an incomplete name table.
 						_fieldsByName.Add(field.Name, field);
-						_enumeratedFields[i] = field;
+						fields[i] = field;
 					}
+					_enumeratedFields = fields;
 				}
 				return _enumeratedFields;
 			}
@@ -730,7 +731,10 @@ namespace Jalvanix.DexToNET
 					}
 					DexResource[] resources = dataHandler.Array;
 
-					_enumeratedFields = new DexWindowField[resources.Length];
+					// The array is kept only once it is full, so a failure here leaves it to be built
+					// again on the next read.
+					DexWindowField[] fields = new DexWindowField[resources.Length];
+					_fieldsByName.Clear();
 					for (int i = 0; i < resources.Length; i++)
 					{
 						IDexField field;
@@ -748,9 +752,10 @@ namespace Jalvanix.DexToNET
 							field = new DexModifiableChildField(field, arrayIndex);
 						}
 						DexWindowField windowField = new DexWindowField(_window, field);
-						_enumeratedFields[i] = windowField;
+						fields[i] = windowField;
 						_fieldsByName.Add(windowField.Name, windowField);
 					}
+					_enumeratedFields = fields;
 				}
 				return _enumeratedFields;
 			}

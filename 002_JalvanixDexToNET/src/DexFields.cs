@@ -8,7 +8,7 @@ namespace Jalvanix.DexToNET
 		private DexProduct _product;
 		private DexField[] _enumeratedFields;
 
-		private	Hashtable _fieldsByName = new Hashtable();
+		private	Hashtable _fieldsByName = new Hashtable(StringComparer.OrdinalIgnoreCase);
 		private	Hashtable _fieldsById = new Hashtable();
 
 		

@@ -403,10 +403,15 @@ namespace Jalvanix.DexToNET
 		/// methods.</param>
 		public void UnMapEvents(object eventTarget)
 		{
-			// Form-level handlers are removed first, then the handlers of each window in Windows.
+			// Form-level handlers are removed first, then the handlers of each window in Windows
+			// and in ScrollingWindows.
 			Product.Application.TriggerDispatcher.RemoveAllEventHandlers(this, eventTarget);
 
 			foreach (DexWindow window in Windows)
+			{
+				window.UnMapEvents(eventTarget);
+			}
+			foreach (DexScrollingWindow window in ScrollingWindows)
 			{
 				window.UnMapEvents(eventTarget);
 			}

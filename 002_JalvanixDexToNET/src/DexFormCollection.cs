@@ -15,7 +15,7 @@ namespace Jalvanix.DexToNET
 		/// and is never refreshed.
 		/// </summary>
 		private DexProduct _product;
-		private Hashtable _formsByName = new Hashtable();
+		private Hashtable _formsByName = new Hashtable(StringComparer.OrdinalIgnoreCase);
 		private Hashtable _formsById = new Hashtable();
 		private DexForm[] _enumeratedForms;
 
@@ -70,8 +70,8 @@ namespace Jalvanix.DexToNET
 				}
 
 				// The DexForm constructor throws ArgumentOutOfRangeException for an unknown form,
-				// so nothing is cached for a bad name. The entry is keyed by the name exactly as
-				// passed, and Hashtable keys compare case-sensitively.
+				// so nothing is cached for a bad name. The entry is keyed by the name as passed, and
+				// names compare ignoring case, as the runtime compares them.
 				value = new DexForm(_product, formName);
 				_formsByName.Add(formName, value);
 				_formsById.Add(value.ResourceId, value);

@@ -82,6 +82,11 @@ namespace Jalvanix.DexToNET
 					"acceleratorKey");
 			}
 
+			// Checked before the item, and its trigger, is made.
+			if (_extrasMenusByText.ContainsKey(menuText))
+			{
+				throw new ArgumentException("A menu item with the specified text already exists.", "menuText");
+			}
 			DexFormMenuItem menu = new DexFormMenuItem(_form, menuText, acceleratorKey);
 			_extrasMenusByText.Add(menuText, menu);
 			return menu;

@@ -13,7 +13,7 @@ namespace Jalvanix.DexToNET {
 		/// enumeration.
 		/// </summary>
 		private DexProduct _product;
-		private Hashtable _messagesByName = new Hashtable();
+		private Hashtable _messagesByName = new Hashtable(StringComparer.OrdinalIgnoreCase);
 		private Hashtable _messagesById = new Hashtable();
 		private DexMessage[] _enumeratedMessages;
 

@@ -676,17 +676,14 @@ namespace Jalvanix.DexToNET
                     script.Append(key);
                 }
                 // Legends are written as a comma-separated list of quoted strings. For example,
-                // {"A","B"} becomes legends "A", "B". The legend text itself is not escaped.
+                // {"A","B"} becomes legends "A", "B". A quote inside a legend is doubled.
                 if (legends != null && legends.Length > 0) {
                     script.Append(" legends ");
                     for (int i = 0; i < legends.Length; i++) {
                         if (i != 0) {
-                            script.Append(", \"");
-                        } else {
-                            script.Append('"');
+                            script.Append(", ");
                         }
-                        script.Append(legends[i]);
-                        script.Append('"');
+                        script.AppendEscapedString(legends[i]);
                     }
                 }
                 // AskUser leaves out the destination clause entirely. Any other value writes the
@@ -945,7 +942,7 @@ namespace Jalvanix.DexToNET
                 dexLocal = new DexScriptLocal(localName, dataTypeName, arraySize);
                 _localsArray.Add(dexLocal);
                 _localsHash.Add(dexLocal.Name, dexLocal);
-            } else if (!dexLocal.DataTypeName.Equals(dataTypeName) || dexLocal.ArraySize != arraySize) {
+            } else if (!dexLocal.Equals(new DexScriptLocal(localName, dataTypeName, arraySize))) {
                 throw new ArgumentException("A local with the specified name already exists but the data type does not match.");
             }
             // The rendered length is increased even when an existing local is returned, so adding
@@ -1156,8 +1153,8 @@ namespace Jalvanix.DexToNET
                 dexParam = new DexScriptParameter(paramName, dataTypeName, arraySize, paramDirection);
                 _paramsArray.Add(dexParam);
                 _paramsHash.Add(dexParam.Name, dexParam);
-            } else if (!dexParam.DataTypeName.Equals(dataTypeName) || 
-                dexParam.Direction != paramDirection || dexParam.ArraySize != arraySize) {
+            } else if (!dexParam.Equals(new DexScriptParameter(paramName, dataTypeName, arraySize, paramDirection)) || 
+                dexParam.Direction != paramDirection) {
                 throw new ArgumentException("A parameter with the specified name already exists but its definition does not match.");
             }
             // As with locals, the length is increased even when an existing parameter is returned.

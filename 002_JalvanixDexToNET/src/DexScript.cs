@@ -563,7 +563,7 @@ namespace Jalvanix.DexToNET
 		{
 			ValidateDataHandler();
 			if (shortValue == null || shortValue.Length < 1) {
-				shortValue = "\"0\"";
+				shortValue = "0";
 			}
 			if (stringValue == null || stringValue.Length < 1) {
 				stringValue = "\"\"";

@@ -53,7 +53,7 @@ namespace Jalvanix.DexToNET
 			// Minor is padded to 2 digits and Build to 3. Wider values are kept in full. Example:
 			// Major 12, Minor 0, Build 1, General gives "12.00g001". An unlisted release type
 			// gives "12.00.001".
-			return Convert.ToString(_version.Major) + "." + Convert.ToString(_version.Minor).PadLeft(2, '0') + dexReleaseTypeLetter + Convert.ToString(_version.Build).PadLeft(3, '0');
+			return Convert.ToString(_version.Major) + "." + Convert.ToString(_version.Minor).PadLeft(2, '0') + dexReleaseTypeLetter + Convert.ToString(Math.Max(_version.Build, 0)).PadLeft(3, '0');
 		}
 
 		public override int GetHashCode()	{

@@ -96,9 +96,8 @@ namespace Jalvanix.DexToNET
 							countToTest++;
 						}
 						// Ends and runs the current batch once it is full or the last field is
-						// reached. If that last field is not eligible the batch may have no tests,
-						// and the script then just returns -1.
-						if( countToTest == 25 || index == Fields.Count - 1 )
+						// reached. A batch with no tests is not run.
+						if( countToTest == 25 || (index == Fields.Count - 1 && countToTest > 0) )
 						{
 							script.Append("lIndex = -1;\r\nexit while;\r\n");
 							script.Append("end while;\r\n");

@@ -594,7 +594,7 @@ namespace Jalvanix.DexToNET {
             if (_valueChangingHandler != null) {
                 foreach (CancelEventHandler handler in _valueChangingHandler.GetInvocationList()) {
                     // Handlers are matched by the instance they were bound to.
-                    if (handler.Target.Equals(eventTarget)) {
+                    if (handler.Target != null && handler.Target.Equals(eventTarget)) {
                         removeEvents.Add(handler);
                     }
                 }

@@ -77,7 +77,9 @@ namespace DexToNET.Tests {
 			Assert.Equal(new string[] { "Customer Maintenance", "Customer Options" }, Names(_form.Windows));
 			Assert.Equal(new string[] { "Customer Lines" }, Names(_form.ScrollingWindows));
 			Assert.Equal(new string[] { "Customer" }, Names(_form.Tables));
-			Assert.Equal(new string[] { "Project Entry" }, Names(_app.Products[(short)3000].Forms["Project Entry"].Windows));
+			Assert.Equal(new string[] { "Project Entry", "Project Billing" }, Names(_app.Products[(short)3000].Forms["Project Entry"].Windows));
+			Assert.Same(_form, _main.Forms["customer maintenance"]);
+			Assert.Equal(1, _main.Forms.Count);
 		}
 
 		[Fact]
@@ -113,6 +115,7 @@ namespace DexToNET.Tests {
 			Assert.Equal("Customer Name", Main.ActiveField.Name);
 			Main.PullFocus();
 			Assert.Null(Main.ActiveField);
+			Assert.Null(_app.Products[(short)3000].Forms["Project Entry"].Windows["Project Billing"].ActiveField);
 			CancelEventHandler abort = delegate(object sender, CancelEventArgs e) { options.AbortClose(); };
 			options.Closing += abort;
 			options.Close();
@@ -282,8 +285,11 @@ namespace DexToNET.Tests {
 			_form.Loaded += other.Handle;
 			name.ValueChanging += mine.HandleCancel;
 			name.ValueChanged += mine.Handle;
+			name.ValueChanging += Counter.HandleStatic;
+			_form.ScrollingWindows["Customer Lines"].LineFilled += mine.Handle;
 			_main.Tables["Customer"].Add += mine.HandleTable;
 			_form.UnMapEvents(mine);
+			name.ValueChanging -= Counter.HandleStatic;
 			_main.Tables["Customer"].UnMapEvents(mine);
 			_form.Open();
 			name.OnChange();
@@ -341,6 +347,7 @@ namespace DexToNET.Tests {
 			public void Handle(object sender, EventArgs e) { Count++; }
 			public void HandleCancel(object sender, CancelEventArgs e) { Count++; }
 			public void HandleTable(object sender, DatabaseEventArgs e) { Count++; }
+			public static void HandleStatic(object sender, CancelEventArgs e) { }
 		}
 	}
 }

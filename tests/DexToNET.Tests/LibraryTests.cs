@@ -46,7 +46,9 @@ namespace DexToNET.Tests {
 			script.Locals.Add("lCount", DexPrimitiveDataType.Integer);
 			script.Locals.Add("lNames", DexPrimitiveDataType.String, 3);
 			script.Locals.Add("lCount", DexPrimitiveDataType.Integer);
-			Assert.Equal("local integer lCount;\r\nlocal string lNames[3];\r\nlCount = 1;\r\n", script.ToString());
+			script.Locals.Add("lAccount", "Account Number");
+			script.Locals.Add("lAccount", "Account Number");
+			Assert.Equal("local integer lCount;\r\nlocal string lNames[3];\r\nlocal 'Account Number' lAccount;\r\nlCount = 1;\r\n", script.ToString());
 			Assert.Throws<ArgumentException>(() => script.Locals.Add("lCount", DexPrimitiveDataType.Long));
 		}
 

@@ -25,13 +25,13 @@ namespace DexToNET.Tests {
 		[Fact]
 		public void Report_EachRunIsRecordedWithItsOptions() {
 			DexReport report = _runtime.App.MainProduct.Reports["Customer List"];
-			report.Run("'Customer Number' of table Customer > \"A\"", "'Customer Name' of table Customer", "2", new string[] { "From A", "To Z" },
+			report.Run("'Customer Number' of table Customer > \"A\"", "'Customer Name' of table Customer", "2", new string[] { "From A", "To \"Z\"" },
 				DexReportDestinations.Screen | DexReportDestinations.Export, DexReportExportType.PDFFileAppend, @"C:\Out\Customers.pdf", null);
 			report.Run(DexReportDestinations.Printer, DexReportExportType.None, null);
 			report.Run();
 			string[] lines = File.ReadAllLines(Path.Combine(_runtime.Folder, "Reports.log"));
 			Assert.Equal(new string[] {
-				"0\trun report 'Customer List' with restriction 'Customer Number' of table Customer > \"A\" sort by 'Customer Name' of table Customer by number 2 legends \"From A\", \"To Z\" destination true, false, 1014, \":C:Out/Customers.pdf\";",
+				"0\trun report 'Customer List' with restriction 'Customer Number' of table Customer > \"A\" sort by 'Customer Name' of table Customer by number 2 legends \"From A\", \"To \"\"Z\"\"\" destination true, false, 1014, \":C:Out/Customers.pdf\";",
 				"0\trun report 'Customer List' destination false, true;",
 				"0\trun report 'Customer List';" },
 				Array.ConvertAll<string, string>(lines, delegate(string line) { return line.Substring(20); }));

@@ -97,6 +97,8 @@ namespace DexToNET.Tests {
 			Assert.Equal(new string[] { "Active", "On Hold", "Inactive - Archived" }, status.StaticValues);
 			Assert.Equal(2, _main.DataTypes["DLR17_RBS0_STR$"].DecimalPlaces);
 			DexField account = _main.Fields["Account Number"];
+			Assert.Same(account, _main.Fields["account number"]);
+			Assert.Same(status, _main.DataTypes["ddl_status"]);
 			Assert.Equal("ACTNUMST", account.PhysicalName);
 			Assert.Equal(DexFieldValueType.Composite, account.ValueType);
 			Assert.Equal("Account Number:Account Segment 2", ((IDexField)account)[2].Name);
@@ -106,6 +108,7 @@ namespace DexToNET.Tests {
 			Assert.Equal(12.5m, _main.Constants["TAX_RATE"].Value);
 			Assert.Equal("Fabrikam", _main.Constants["COMPANY_NAME"].Value);
 			Assert.Equal(250, Convert.ToInt32(_runtime.App.Products[(short)3000].Constants["PROJECT_LIMIT"].Value));
+			Assert.Equal(5000000000m, _runtime.App.Products[(short)3000].Constants["PROJECT_BUDGET"].Value);
 			DexTable customer = _main.Tables["Customer"];
 			Assert.Equal(new object[] { DexDataSeriesType.Sales, "Customer Master", "RM00101", false, DexDBType.Sql }, new object[] { customer.Series, customer.DisplayName, customer.PhysicalName, customer.IsTempTable, customer.DefaultDatabaseType });
 			Assert.Equal(5, customer.Fields.Count);
@@ -113,6 +116,7 @@ namespace DexToNET.Tests {
 			Assert.Equal(new string[] { "Customer Name", "Customer Number" }, FieldNames(customer.Keys[(short)2].Fields));
 			Assert.Equal(new string[] { "Account Number:Account Segment 1", "Account Number:Account Segment 2" }, FieldNames(_main.Tables["Account"].Keys[(short)1].Fields));
 			Assert.Equal("Delete this record?", _main.Messages["MSG_DELETE"].Text);
+			Assert.Same(_main.Messages["MSG_DELETE"], _main.Messages["msg_delete"]);
 			Assert.Equal(new object[] { "Startup", "Post Batch", "Customer_GetBalance" }, new object[] { _main.Procedures[0].Name, _main.Procedures[1].Name, _main.Functions[0].Name });
 		}
 
@@ -144,6 +148,7 @@ namespace DexToNET.Tests {
 			Assert.Throws<ArgumentOutOfRangeException>(() => _main.Tables["No Such Table"]);
 			Assert.Throws<ArgumentOutOfRangeException>(() => _main.Globals["No Such Global"]);
 			Assert.Throws<ArgumentOutOfRangeException>(() => _main.DataTypes["No Such Type"]);
+			Assert.Throws<ArgumentOutOfRangeException>(() => _main.Constants["O'BRIEN"]);
 			Assert.Throws<ArgumentException>(() => _runtime.App.Products[(short)77]);
 		}
 

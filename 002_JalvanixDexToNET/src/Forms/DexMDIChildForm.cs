@@ -1505,7 +1505,7 @@ namespace Jalvanix.DexToNET.Forms
                     //DefaultWndProc and it is a Ctrl character or a MDICHILD accelerator (like F1) then it should be sent to
                     //the application for processing with TranslateMessage followed by DispatchMessage
                     if (nativeMessage.msg == (int) WindowMessage.KEYFIRST
-                        && (
+                        && ((
                             Win32API.GetKeyState((int) VirtualKeys.VK_CONTROL) < 0
                                 && (
                                     nativeMessage.wParam == (IntPtr) VirtualKeys.VK_C
@@ -1526,7 +1526,7 @@ namespace Jalvanix.DexToNET.Forms
                             || nativeMessage.wParam == (IntPtr) VirtualKeys.VK_F7
                             || nativeMessage.wParam == (IntPtr) VirtualKeys.VK_F8
                             || nativeMessage.wParam == (IntPtr) VirtualKeys.VK_F10
-                            )
+                            ))
                        )
                     {
                         // The listed Ctrl chords and function keys are dispatched here directly.
